@@ -10,7 +10,7 @@ namespace MFServiceUpdater
         static void Main(string[] args)
         {
             string path = AppDomain.CurrentDomain.BaseDirectory;
-            string updatesPath = path+"\\Updates";
+            string updatesPath = Path.Combine(path, "Updates");
             if (Directory.Exists(updatesPath))
             {
                 Console.WriteLine("Dir exists");
