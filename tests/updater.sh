@@ -23,5 +23,11 @@ check "files: count, stop before start, finished" \
 check "files: failed copy reported, the others land" \
   'grep -q "Exception.*locked.dll" <<<"$out" && [ "$(cat "$d/a.txt" "$d/b.txt")" = "$(printf "new\nadded")" ]'
 
+# A service that takes 8 s to stop: STOP_PENDING until then.
+mkdir "$tmp/slow"; printf '%s\n' '#!/bin/sh' 'case $3 in stop) sleep 2; echo STOP_PENDING > "$0.state"' \
+  '(sleep 6; echo stopped; echo STOPPED > "$0.state") & ;; query) cat "$0.state" ;; esac' > "$tmp/slow/cmd.exe"
+chmod +x "$tmp/slow/cmd.exe"; fresh; mkdir "$d/Updates"; echo new > "$d/Updates/a.txt"; PATH="$tmp/slow:$PATH" run
+check "slow stop: copies only once the service has stopped" '[ "$(grep -x -e stopped -e Updating <<<"$out")" = "$(printf "stopped\nUpdating")" ]'
+
 echo "$pass passed, $fail failed"
 [ "$fail" -eq 0 ]

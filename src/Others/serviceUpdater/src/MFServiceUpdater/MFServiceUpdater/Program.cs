@@ -27,6 +27,23 @@ namespace MFServiceUpdater
                         p.StartInfo.FileName = "cmd.exe";
                         p.StartInfo.Arguments = string.Format("/c sc stop MFService");
                         p.Start();
+                        p.WaitForExit();
+                    }
+                    string state = "STOP_PENDING";
+                    while (state.Contains("STOP_PENDING"))
+                    {
+                        Thread.Sleep(1000);
+                        using (Process p = new Process())
+                        {
+                            p.StartInfo.UseShellExecute = false;
+                            p.StartInfo.CreateNoWindow = true;
+                            p.StartInfo.RedirectStandardOutput = true;
+                            p.StartInfo.FileName = "cmd.exe";
+                            p.StartInfo.Arguments = string.Format("/c sc query MFService");
+                            p.Start();
+                            state = p.StandardOutput.ReadToEnd();
+                            p.WaitForExit();
+                        }
                     }
                 }
                 Console.WriteLine("Sleeping");
