@@ -25,7 +25,7 @@ namespace MFServiceUpdater
                         p.StartInfo.UseShellExecute = false;
                         p.StartInfo.CreateNoWindow = true;
                         p.StartInfo.FileName = "cmd.exe";
-                        p.StartInfo.Arguments = string.Format("/c sc stop MFService");
+                        p.StartInfo.Arguments = "/c sc stop MFService";
                         p.Start();
                         p.WaitForExit();
                     }
@@ -39,7 +39,7 @@ namespace MFServiceUpdater
                             p.StartInfo.CreateNoWindow = true;
                             p.StartInfo.RedirectStandardOutput = true;
                             p.StartInfo.FileName = "cmd.exe";
-                            p.StartInfo.Arguments = string.Format("/c sc query MFService");
+                            p.StartInfo.Arguments = "/c sc query MFService";
                             p.Start();
                             state = p.StandardOutput.ReadToEnd();
                             p.WaitForExit();
@@ -67,7 +67,7 @@ namespace MFServiceUpdater
                     p.StartInfo.UseShellExecute = false;
                     p.StartInfo.CreateNoWindow = true;
                     p.StartInfo.FileName = "cmd.exe";
-                    p.StartInfo.Arguments = string.Format("/c sc start MFService");
+                    p.StartInfo.Arguments = "/c sc start MFService";
                     p.Start();
                 }
 
