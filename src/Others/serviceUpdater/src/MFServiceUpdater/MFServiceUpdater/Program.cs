@@ -16,8 +16,7 @@ namespace MFServiceUpdater
                 Console.WriteLine("Dir exists");
                 DirectoryInfo d = new DirectoryInfo(updatesPath);
                 FileInfo[] Files = d.GetFiles("*.*");
-                int size = Files.Length;
-                Console.WriteLine(size.ToString());
+                Console.WriteLine(Files.Length);
                 if (Files.Length > 0)
                 {
                     using (Process p = new Process())
