@@ -54,7 +54,7 @@ namespace MFServiceUpdater
                     {
                         string sourceFile = file.FullName;
                         string destFile = Path.Combine(path, Path.GetFileName(sourceFile));
-                        System.IO.File.Copy(sourceFile, destFile, true);
+                        File.Copy(sourceFile, destFile, true);
                     }
                     catch (Exception ex)
                     {
