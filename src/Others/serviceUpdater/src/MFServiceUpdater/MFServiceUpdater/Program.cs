@@ -28,8 +28,8 @@ namespace MFServiceUpdater
                         p.Start();
                         p.WaitForExit();
                     }
-                    string state = "STOP_PENDING";
-                    while (state.Contains("STOP_PENDING"))
+                    string state;
+                    do
                     {
                         Thread.Sleep(1000);
                         using (Process p = new Process())
@@ -43,7 +43,7 @@ namespace MFServiceUpdater
                             state = p.StandardOutput.ReadToEnd();
                             p.WaitForExit();
                         }
-                    }
+                    } while (state.Contains("STOP_PENDING"));
                 }
                 Console.WriteLine("Sleeping");
                 Thread.Sleep(5000);
